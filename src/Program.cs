@@ -34,6 +34,7 @@ namespace CastDeck.VMixBridge
             string log = Path.Combine(Path.GetTempPath(), "castdeck-vmix-bridge.log");
             try
             {
+                File.Delete(log);
                 string server = args.Length > 1 ? args[1] : "http://127.0.0.1:3000";
                 string api = args.Length > 2 ? args[2] : "http://127.0.0.1:8088/api/";
                 string studio = args.Length > 3 ? args[3] : "";
