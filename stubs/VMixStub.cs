@@ -44,7 +44,7 @@ namespace CastDeck.Stubs
                 status = 500;
             }
             contentType = "text/plain";
-            return "Not supported by the stand-in: " + path + " " + function;
+            return "Não suportado pelo stand-in: " + path + " " + function;
         }
     }
 }
