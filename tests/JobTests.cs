@@ -60,7 +60,8 @@ namespace CastDeck.VMixBridge.Tests
         [Fact]
         public void AddToVMixLeavesOneBrowserInputWithTheStudioAddress()
         {
-            string server = StartCastDeck(Studios);
+            // Only the address is used; neither path calls the CastDeck server.
+            string server = "http://127.0.0.1:3000";
             string api = StartVMix();
             Bridge.AddBrowser(api, Bridge.CastDeckUrl(server, "b c/2", "vpgm"));
             Assert.Equal(new[] { server + "/out/b%20c%2F2?src=vpgm" }, BrowserInputs(api));
@@ -88,7 +89,8 @@ namespace CastDeck.VMixBridge.Tests
         [Fact]
         public void HeadlessSendWritesOnlyItsOwnRunToTheLog()
         {
-            string server = StartCastDeck(Studios);
+            // Only the address is used; neither path calls the CastDeck server.
+            string server = "http://127.0.0.1:3000";
             string api = StartVMix();
             string temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             string log = Path.Combine(temp, "castdeck-vmix-bridge.log");
